@@ -78,6 +78,7 @@ namespace VideoLive
             videoPlayer.MouseEnter += VideoSourcePlayer_MouseEnter;
             pbVideoMin.MouseEnter += PbVideoMin_MouseEnter;
             pbVideoMin.MouseLeave += PbVideoMin_MouseLeave;
+            CloseClick += (sender, e) => CloseCamera();
 
             this.Resize += VideoControl_Resize;
 

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -83,6 +85,24 @@ namespace VideoLive.Tests
                 Pump(300);
                 Form.Dispose();
             }
+        }
+    }
+
+    /// <summary>Writes pictures that tell themselves apart by their width.</summary>
+    internal static class Pictures
+    {
+        public static string Folder => Path.Combine(RainUtils.Utils.GetLogDirectory(), "Pic");
+
+        public static string Write(string name, int width)
+        {
+            var path = Path.Combine(Directory.CreateDirectory(Folder).FullName, name);
+            using (var bitmap = new Bitmap(width, 10))
+            {
+                bitmap.Save(path + ".tmp", name.EndsWith(".jpg") ? ImageFormat.Jpeg : ImageFormat.Png);
+            }
+            File.Delete(path);
+            File.Move(path + ".tmp", path);
+            return path;
         }
     }
 }
