@@ -10,6 +10,7 @@ using AForge.Video.DirectShow;
 using Rain;
 using Rain.Model;
 using System.Runtime.InteropServices;
+using System.Configuration;
 
 using System.IO;
 
@@ -448,10 +449,10 @@ namespace VideoLive
             _CultureName = cultureName;
             if (string.IsNullOrEmpty(url)) { return; }
             string filter = "evtarenlive/";
-            // Keeps the part of url after the marker and appends it to a fixed base. Decoding
-            // starts only when Pull() runs.
+            // Keeps the part of url after the marker and appends it to the LiveBase setting, whose
+            // default is the base below. Decoding starts only when Pull() runs.
             int index = url.IndexOf(filter) + filter.Length;
-            _Url = "https://vdn-flv.example/evtarenlive/" + url.Substring(index);
+            _Url = (ConfigurationManager.AppSettings["LiveBase"] ?? "https://vdn-flv.example/evtarenlive/") + url.Substring(index);
             pbVideo.Visible = false;
             lblVideo.Visible = false;
         }
@@ -721,6 +722,7 @@ namespace VideoLive
             ResourcesManager.CultureChanged -= ResourcesManager_CultureChanged;
             ResourcesManager.CultureChanged += ResourcesManager_CultureChanged;
             Pull2();
+            Pull();
         }
 
         private void ResourcesManager_CultureChanged(object sender, EventArgs e)
