@@ -436,7 +436,8 @@ namespace VideoLive
             }
             Max = false;
             // An empty moniker skips the camera, but the small layout and the clock are still
-            // reset and started.
+            // reset and started. The timer before it is disposed, so the clock keeps one tick a second.
+            timer?.Dispose();
             timer = new Timer(new TimerCallback(CallBack), null, 1000, 1000);
         }
 
@@ -710,6 +711,7 @@ namespace VideoLive
             // Parent must already be set when Load runs.
             this.Parent.LocationChanged += Parent_LocationChanged;
             Max = false;
+            timer?.Dispose();
             timer = new Timer(new TimerCallback(CallBack), null, 1000, 1000);
             // The clock and the client-process check both start one second after load and repeat
             // every second.
