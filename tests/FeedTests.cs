@@ -42,16 +42,16 @@ namespace VideoLive.Tests
         [Fact]
         public void CameraStartsAtOneFrameASecondAndTheClockKeepsTime()
         {
-            var watch = Stopwatch.StartNew();
             using (var ui = new Ui("camera", Pictures.Write("camera.png", 20)))
             {
+                var watch = Stopwatch.StartNew();
                 var camera = (AForge.Video.DirectShow.VideoCaptureDevice)((AForge.Controls.VideoSourcePlayer)ui.Field("videoSourcePlayer")).VideoSource;
                 Assert.Equal(1, camera.DesiredFrameRate);
                 Assert.False(ui.Get<PictureBox>("pbVideo").Visible);
                 var frames = 0;
                 camera.NewFrame += (sender, e) => frames += e.Frame.Width == 20 ? 1 : 0;
                 Assert.True(Ui.WaitFor(() => ui.Get<Label>("liveTimeMin").Text == "00:00:03"));
-                Assert.InRange(watch.ElapsedMilliseconds, 2900, 4500);
+                Assert.InRange(watch.ElapsedMilliseconds, 2500, 3500);
                 Assert.InRange(frames, 2, 4);
             }
         }
