@@ -13,5 +13,5 @@ if ! dpkg -s $packages libavformat61 libswscale8 ffmpeg >/dev/null 2>&1; then
 fi
 if [ -z "${DISPLAY:-}" ]; then
   export DISPLAY=:99
-  pgrep -x Xvfb >/dev/null || { Xvfb :99 -screen 0 1280x720x24 >/dev/null 2>&1 & sleep 2; }
+  xdotool getdisplaygeometry >/dev/null 2>&1 || { Xvfb :99 -screen 0 1280x720x24 >/dev/null 2>&1 & sleep 2; }
 fi
