@@ -469,7 +469,8 @@ namespace VideoLive
         /// <summary>
         /// Shows numbered JPEG files from the Pic folder under the log directory, in order,
         /// deleting each one after display. The background thread does not keep the process alive,
-        /// and exceptions are swallowed so the loop never stops.
+        /// and ends once the control is disposed. A file that can't be read yet is tried again after
+        /// 50 ms.
         /// </summary>
         private void Pull2()
         {
@@ -477,7 +478,7 @@ namespace VideoLive
             new Thread(delegate ()
             {
                 string path = Path.Combine(RainUtils.Utils.GetLogDirectory(), "Pic");
-                while (true)
+                while (!this.IsDisposed)
                 {
                     try
                     {
@@ -488,16 +489,23 @@ namespace VideoLive
                         {
                             using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                             {
+                                // The picture reads from a copy in memory, which stays open as long
+                                // as the picture does, so the file can be closed and deleted.
+                                MemoryStream ms = new MemoryStream();
+                                fs.CopyTo(ms);
                                 if (!this.Max)
                                 {
                                     this.videoPlayer.Invoke(new MethodInvoker(delegate ()
                                     {
-                                        this.videoPlayer.Image = System.Drawing.Image.FromStream(fs);
+                                        this.videoPlayer.Image = System.Drawing.Image.FromStream(ms);
                                     }));
                                 }
                                 else
                                 {
-                                    this.videoPlayer.Image = System.Drawing.Image.FromStream(fs);
+                                    this.videoPlayer.Invoke(new MethodInvoker(delegate ()
+                                    {
+                                        this.videoPlayer.Image = System.Drawing.Image.FromStream(ms);
+                                    }));
                                 }
                             }
                             File.Delete(fileName);
@@ -512,16 +520,21 @@ namespace VideoLive
                                 imgNo = 1;
                                 using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                                 {
+                                    MemoryStream ms = new MemoryStream();
+                                    fs.CopyTo(ms);
                                     if (!this.Max)
                                     {
                                         this.videoPlayer.Invoke(new MethodInvoker(delegate ()
                                         {
-                                            this.videoPlayer.Image = System.Drawing.Image.FromStream(fs);
+                                            this.videoPlayer.Image = System.Drawing.Image.FromStream(ms);
                                         }));
                                     }
                                     else
                                     {
-                                        this.videoPlayer.Image = System.Drawing.Image.FromStream(fs);
+                                        this.videoPlayer.Invoke(new MethodInvoker(delegate ()
+                                        {
+                                            this.videoPlayer.Image = System.Drawing.Image.FromStream(ms);
+                                        }));
                                     }
                                 }
                                 File.Delete(fileName);
@@ -533,7 +546,7 @@ namespace VideoLive
                             }
                         }
                     }
-                    catch { }
+                    catch { Thread.Sleep(50); }
                 }
             })
             { IsBackground = true }.Start();

@@ -7,11 +7,6 @@ using Xunit;
 
 namespace VideoLive.Tests
 {
-    /// <summary>
-    /// Every loaded control polls the Pic folder until the process ends, so these run in a test
-    /// host of their own (test.sh).
-    /// </summary>
-    [Trait("Run", "Pictures")]
     public class PictureFeedTests
     {
         [Fact]
@@ -33,6 +28,44 @@ namespace VideoLive.Tests
                 Assert.True(Ui.WaitFor(() => videoPlayer.Image?.Width == 34));
                 Pictures.Write("0000000002.jpg", 35);
                 Assert.True(Ui.WaitFor(() => videoPlayer.Image?.Width == 35));
+            }
+        }
+
+        [Fact]
+        public void AFileStillBeingWrittenIsTriedAgainAtAPaceAndShownOnceWhole()
+        {
+            using (var ui = new Ui("pictures", "any", ""))
+            {
+                var path = Path.Combine(Directory.CreateDirectory(Pictures.Folder).FullName, "0000000001.jpg");
+                using (new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None))
+                {
+                    Ui.Pump(300);
+                    var cpu = Process.GetCurrentProcess().TotalProcessorTime;
+                    Ui.Pump(1000);
+                    Assert.InRange((Process.GetCurrentProcess().TotalProcessorTime - cpu).TotalMilliseconds, 0, 500);
+                }
+                Pictures.Write("0000000001.jpg", 36);
+                Assert.True(Ui.WaitFor(() => ui.Get<PictureBox>("videoPlayer").Image?.Width == 36 && !File.Exists(path)));
+            }
+        }
+
+        [Fact]
+        public void PicturesShowInTheEnlargedViewThroughTheWindowsThread()
+        {
+            Control.CheckForIllegalCrossThreadCalls = true;
+            try
+            {
+                using (var ui = new Ui("pictures", "any", ""))
+                {
+                    Ui.Pointer(new Point(160, 200), ui.Video);
+                    Ui.Pointer(new Point(10, 10), ui.Get<PictureBox>("pbMax"), "click 1");
+                    var path = Pictures.Write("0000000001.jpg", 37);
+                    Assert.True(Ui.WaitFor(() => ui.Get<PictureBox>("videoPlayer").Image?.Width == 37 && !File.Exists(path)));
+                }
+            }
+            finally
+            {
+                Control.CheckForIllegalCrossThreadCalls = false;
             }
         }
     }
