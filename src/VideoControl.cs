@@ -886,6 +886,13 @@ namespace VideoLive
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                // The clock invokes on this control, and CultureChanged is static.
+                timer?.Dispose();
+                timer1?.Dispose();
+                ResourcesManager.CultureChanged -= ResourcesManager_CultureChanged;
+            }
 
             base.Dispose(disposing);
         }

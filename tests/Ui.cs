@@ -73,12 +73,11 @@ namespace VideoLive.Tests
         }
 
         /// <summary>
-        /// Stops the clock and the camera as the close buttons do, since a Timer callback on a
-        /// disposed control would end the test host, and leaves the static CultureChanged event.
+        /// Stops the clock and the camera as the close buttons do, so no camera thread outlives
+        /// the test.
         /// </summary>
         public void Dispose()
         {
-            Rain.Model.ResourcesManager.CultureChanged -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), Video, "ResourcesManager_CultureChanged");
             if (!Form.IsDisposed)
             {
                 typeof(VideoControl).GetMethod("CloseCamera", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Video, null);
