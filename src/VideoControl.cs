@@ -839,10 +839,13 @@ namespace VideoLive
 
                         try
                         {
-                            this.videoPlayer.Image = bmp;
-                            if (oldBmp != null)
-                                oldBmp.Dispose();
-                            oldBmp = bmp;
+                            this.Invoke(new MethodInvoker(delegate ()
+                            {
+                                this.videoPlayer.Image = bmp;
+                                if (oldBmp != null)
+                                    oldBmp.Dispose();
+                                oldBmp = bmp;
+                            }));
                         }
                         catch (Exception)
                         {
