@@ -489,10 +489,12 @@ namespace VideoLive
                         {
                             using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                             {
-                                // The picture reads from a copy in memory, which stays open as long
-                                // as the picture does, so the file can be closed and deleted.
+                                // The picture reads from a copy in memory, rewound to its start, which
+                                // stays open as long as the picture does, so the file can be closed
+                                // and deleted.
                                 MemoryStream ms = new MemoryStream();
                                 fs.CopyTo(ms);
+                                ms.Position = 0;
                                 if (!this.Max)
                                 {
                                     this.videoPlayer.Invoke(new MethodInvoker(delegate ()
@@ -522,6 +524,7 @@ namespace VideoLive
                                 {
                                     MemoryStream ms = new MemoryStream();
                                     fs.CopyTo(ms);
+                                    ms.Position = 0;
                                     if (!this.Max)
                                     {
                                         this.videoPlayer.Invoke(new MethodInvoker(delegate ()
