@@ -189,10 +189,10 @@ namespace VideoLive
         {
             // Moving onto a child button inside videoPlayer raises MouseLeave on the player. The
             // window under the cursor is checked so the buttons stay shown in that case.
-            IntPtr getIntPtr = WindowFromPoint(Cursor.Position);
-            foreach (object ctl in videoPlayer.Controls)
+            IntPtr windowUnderCursor = WindowFromPoint(Cursor.Position);
+            foreach (Control ctl in videoPlayer.Controls)
             {
-                if ((ctl as Control).Handle == getIntPtr)
+                if (ctl.Handle == windowUnderCursor)
                 {
                     return;
                 }
@@ -307,17 +307,16 @@ namespace VideoLive
             if (e.Button == MouseButtons.Left)
             {
                 Point mousePos = Control.MousePosition;
-                Point offset = e.Location;
                 mousePos.Offset(mouseOffset.X, mouseOffset.Y);
-                Point pcVideoControP = this.PointToClient(mousePos);
-                Point pcVideoControlV1P = (sender as Control).PointToClient(mousePos);
+                Point pointInControl = this.PointToClient(mousePos);
+                Point pointInSender = (sender as Control).PointToClient(mousePos);
                 // Both PointToClient calls convert the same screen point, so their difference is
                 // the sender's offset inside this control. The result is the screen point where
                 // this control's top-left corner should sit to keep the pressed spot under the
                 // cursor. For example, pressing at (30,20) in a sender at (0,0), with the cursor
                 // at screen (500,400), gives (470,380).
-                this.Location = new Point(mousePos.X - (pcVideoControP.X - pcVideoControlV1P.X),
-                                                    mousePos.Y - (pcVideoControP.Y - pcVideoControlV1P.Y));
+                this.Location = new Point(mousePos.X - (pointInControl.X - pointInSender.X),
+                                                    mousePos.Y - (pointInControl.Y - pointInSender.Y));
                 if (MoveClick != null)
                 {
                     // Handlers get null as EventArgs.
