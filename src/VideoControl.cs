@@ -638,7 +638,7 @@ namespace VideoLive
             // to 0.
             time++;
             long s = time % 60;//取模
-            long m = time / 60 % 60; ;//取整
+            long m = time / 60 % 60;//取整
             long h = time / 60 / 60;//取整
             // For example, 3725 seconds gives h=1, m=2, s=5, which prints as "01:02:05". From 100
             // hours on, all hour digits are printed.
@@ -705,8 +705,8 @@ namespace VideoLive
             liveTimeMin.Text = "00:00:00";
             if (timer != null)
             {
-                // Change(-1, -1) stops the timer without disposing it, so it can be restarted.
-                timer.Change(-1, -1);
+                // Timeout.Infinite stops the timer without disposing it, so it can be restarted.
+                timer.Change(Timeout.Infinite, Timeout.Infinite);
                 time = 0;
             }
 
