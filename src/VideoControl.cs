@@ -756,10 +756,10 @@ namespace VideoLive
             // CultureChanged.
             this.Invoke(new MethodInvoker(delegate ()
             {
-                ComponentResourceManager _ComponentResourceManager = new ComponentResourceManager(typeof(VideoControl));
+                ComponentResourceManager resources = new ComponentResourceManager(typeof(VideoControl));
                 // _CultureName is only set by Pull or Pull2, so resources applied at Load use
                 // whatever value was set before that.
-                CultureInfo _CultureInfo = new CultureInfo(_CultureName);
+                CultureInfo culture = new CultureInfo(_CultureName);
                 (this.pbVideo as ISupportInitialize).BeginInit();
                 (this.pbVideoMin as ISupportInitialize).BeginInit();
                 (this.pbMin as ISupportInitialize).BeginInit();
@@ -772,23 +772,23 @@ namespace VideoLive
                 (this.videoPlayer as ISupportInitialize).BeginInit();
                 this.videoPlayer.SuspendLayout();
                 this.SuspendLayout();
-                _ComponentResourceManager.ApplyResources(this.videoSourcePlayer, "videoSourcePlayer", _CultureInfo);
-                _ComponentResourceManager.ApplyResources(this.pbVideo, "pbVideo", _CultureInfo);
-                _ComponentResourceManager.ApplyResources(this.pbVideoMin, "pbVideoMin", _CultureInfo);
-                _ComponentResourceManager.ApplyResources(this.pbMin, "pbMin", _CultureInfo);
-                _ComponentResourceManager.ApplyResources(this.pbMax, "pbMax", _CultureInfo);
-                _ComponentResourceManager.ApplyResources(this.pbMinScale, "pbMinScale", _CultureInfo);
-                _ComponentResourceManager.ApplyResources(this.pbExitHover, "pbExitHover", _CultureInfo);
-                _ComponentResourceManager.ApplyResources(this.pbExit, "pbExit", _CultureInfo);
-                _ComponentResourceManager.ApplyResources(this.pbMinScaleHover, "pbMinScaleHover", _CultureInfo);
-                _ComponentResourceManager.ApplyResources(this.pbVideoMax, "pbVideoMax", _CultureInfo);
-                _ComponentResourceManager.ApplyResources(this.liveTimeMin, "liveTimeMin", _CultureInfo);
-                _ComponentResourceManager.ApplyResources(this.liveTimeMax, "liveTimeMax", _CultureInfo);
-                _ComponentResourceManager.ApplyResources(this.lblVideo, "lblVideo", _CultureInfo);
-                _ComponentResourceManager.ApplyResources(this.videoPlayer, "videoPlayer", _CultureInfo);
+                resources.ApplyResources(this.videoSourcePlayer, "videoSourcePlayer", culture);
+                resources.ApplyResources(this.pbVideo, "pbVideo", culture);
+                resources.ApplyResources(this.pbVideoMin, "pbVideoMin", culture);
+                resources.ApplyResources(this.pbMin, "pbMin", culture);
+                resources.ApplyResources(this.pbMax, "pbMax", culture);
+                resources.ApplyResources(this.pbMinScale, "pbMinScale", culture);
+                resources.ApplyResources(this.pbExitHover, "pbExitHover", culture);
+                resources.ApplyResources(this.pbExit, "pbExit", culture);
+                resources.ApplyResources(this.pbMinScaleHover, "pbMinScaleHover", culture);
+                resources.ApplyResources(this.pbVideoMax, "pbVideoMax", culture);
+                resources.ApplyResources(this.liveTimeMin, "liveTimeMin", culture);
+                resources.ApplyResources(this.liveTimeMax, "liveTimeMax", culture);
+                resources.ApplyResources(this.lblVideo, "lblVideo", culture);
+                resources.ApplyResources(this.videoPlayer, "videoPlayer", culture);
                 // "$this" applies the control's own resources after its children, as
                 // InitializeComponent does.
-                _ComponentResourceManager.ApplyResources(this, "$this", _CultureInfo);
+                resources.ApplyResources(this, "$this", culture);
                 (this.pbVideo as ISupportInitialize).EndInit();
                 (this.pbVideoMin as ISupportInitialize).EndInit();
                 (this.pbMin as ISupportInitialize).EndInit();
